@@ -213,7 +213,7 @@ namespace talrenix.dk.Transportlag.TSHandler
 
                 // Add schemaer
                 r.Schemas.Add(null, theSchema);
-                r.XmlResolver = null;
+                // Mono: a null XmlResolver on this reader drops the schemas added above, so it keeps the default one.
 
                 // tilføj event listener til validering resultat
                 r.ValidationEventHandler += new ValidationEventHandler(this.SchemaValidationEventHandler);

@@ -276,7 +276,7 @@ namespace talrenix.dk.Transportlag.TSElektroniskArkiv
             try
             {
                 TraceIt = "Get Integration";
-                rString = handler.SQLHandler_SelectIntegration(req_SqlServerName, req_DatabaseName, req_EAN, ref dt_IntegrationSetup);
+                rString = handler.SQLHandler_SelectIntegration(req_SqlServerName, req_DatabaseName, req_EAN, out dt_IntegrationSetup);
 
                 if (rString == "")
                 {
@@ -306,7 +306,7 @@ namespace talrenix.dk.Transportlag.TSElektroniskArkiv
                 {
                     //Original document
                     TraceIt = "Get tblDocument";
-                    rString = handler.SQLHandler_SelectDocument(int_LoggingSqlServerName, int_LoggingDatabaseName, req_Id, ref errMessage, ref documentType, ref xmlDoc);
+                    rString = handler.SQLHandler_SelectDocument(int_LoggingSqlServerName, int_LoggingDatabaseName, req_Id, out errMessage, out documentType, out xmlDoc);
 
                     if (rString == "")
                     {
@@ -353,7 +353,7 @@ namespace talrenix.dk.Transportlag.TSElektroniskArkiv
                 string rTextResponseType = "";
 
                 TraceIt = "Get tblDocument";
-                rString = handler.SQLHandler_SelectRefDocuments(int_LoggingSqlServerName, int_LoggingDatabaseName, req_Id, ref dt);
+                rString = handler.SQLHandler_SelectRefDocuments(int_LoggingSqlServerName, int_LoggingDatabaseName, req_Id, out dt);
 
                 if (rString == "")
                 {
@@ -477,7 +477,7 @@ namespace talrenix.dk.Transportlag.TSElektroniskArkiv
             try
             {
                 TraceIt = "Get Doctypes";
-                errorMessage = handler.SQLHandler_SelectDocTypes(sqlServerName, databaseName, nameSpaceName, rootNodeName, ledgerName, ref dt_DocumentType);
+                errorMessage = handler.SQLHandler_SelectDocTypes(sqlServerName, databaseName, nameSpaceName, rootNodeName, ledgerName, out dt_DocumentType);
 
                 if (errorMessage == "")
                 {

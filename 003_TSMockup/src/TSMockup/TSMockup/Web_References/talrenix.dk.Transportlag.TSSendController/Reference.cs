@@ -76,4 +76,15 @@ namespace talrenix.dk.Transportlag.TSSendController {
     /// <remarks/>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.42")]
     public delegate void SendDocumentToEndpointCompletedEventHandler(object sender, SendDocumentToEndpointCompletedEventArgs e);
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.42")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    public partial class SendDocumentToEndpointCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        internal SendDocumentToEndpointCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
 }
