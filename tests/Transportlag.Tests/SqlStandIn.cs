@@ -1,0 +1,64 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+
+namespace Transportlag.Tests
+{
+    // Starts the SQL Server stand-in (stubs/SqlServer) on a free port with the Transportlag schema in Logging.
+    public sealed class SqlStandIn : IDisposable
+    {
+        private readonly Process server;
+        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "transportlag-sql-" + Guid.NewGuid());
+
+        public SqlStandIn()
+        {
+            string l_root = RepositoryRoot();
+            Environment.SetEnvironmentVariable("NTLM_USER_FILE", Path.Combine(l_root, "stubs", "SqlServer", "ntlm_user_file"));
+            TcpListener l_free = new TcpListener(IPAddress.Loopback, 0);
+            l_free.Start();
+            int l_port = ((IPEndPoint)l_free.LocalEndpoint).Port;
+            l_free.Stop();
+            string l_server = Directory.GetFiles(Path.Combine(l_root, "stubs", "SqlServer", "bin"), "SqlServer.dll", SearchOption.AllDirectories)[0];
+            server = Process.Start(new ProcessStartInfo("dotnet", "\"" + l_server + "\" " + l_port + " \"" + dataFolder + "\" --load Logging=\"" +
+                Path.Combine(l_root, "002_TSHandler", "src", "DLL", "TSHandler", "Transportlag.sql") + "\"")
+            { UseShellExecute = false, RedirectStandardOutput = true });
+            while (!server.StandardOutput.ReadLine().Contains("listening")) { }
+            ServerName = "127.0.0.1," + l_port;
+        }
+
+        public string ServerName { get; private set; }
+
+        public static string RepositoryRoot()
+        {
+            string l_folder = Path.GetDirectoryName(TestData.Path("x"));
+            while (!File.Exists(Path.Combine(l_folder, "Transportlag.sln"))) l_folder = Path.GetDirectoryName(l_folder);
+            return l_folder;
+        }
+
+        public void Run(string sql)
+        {
+            Select(sql);
+        }
+
+        // Runs a statement with its values as @p0, @p1, ...
+        public DataTable Select(string sql, params string[] values)
+        {
+            DataTable l_table = new DataTable();
+            SqlCommand l_command = new SqlCommand(sql, new SqlConnection("Data Source=" + ServerName + ";Initial Catalog=Logging;Integrated Security=SSPI"));
+            for (int i = 0; i < values.Length; i++) l_command.Parameters.AddWithValue("@p" + i, values[i]);
+            new SqlDataAdapter(l_command).Fill(l_table);
+            return l_table;
+        }
+
+        public void Dispose()
+        {
+            server.Kill();
+            server.WaitForExit();
+            Directory.Delete(dataFolder, true);
+        }
+    }
+}
