@@ -16,7 +16,7 @@ namespace Transportlag.Tests
 
         public SqlStandIn()
         {
-            string l_root = RepositoryRoot();
+            string l_root = TestData.RepositoryRoot();
             Environment.SetEnvironmentVariable("NTLM_USER_FILE", Path.Combine(l_root, "stubs", "SqlServer", "ntlm_user_file"));
             TcpListener l_free = new TcpListener(IPAddress.Loopback, 0);
             l_free.Start();
@@ -32,23 +32,21 @@ namespace Transportlag.Tests
 
         public string ServerName { get; private set; }
 
-        public static string RepositoryRoot()
-        {
-            string l_folder = Path.GetDirectoryName(TestData.Path("x"));
-            while (!File.Exists(Path.Combine(l_folder, "Transportlag.sln"))) l_folder = Path.GetDirectoryName(l_folder);
-            return l_folder;
-        }
-
         public void Run(string sql)
         {
-            Select(sql);
+            Query(ServerName, sql);
         }
 
-        // Runs a statement with its values as @p0, @p1, ...
         public DataTable Select(string sql, params string[] values)
         {
+            return Query(ServerName, sql, values);
+        }
+
+        // Runs a statement in the Logging database with its values as @p0, @p1, ...
+        public static DataTable Query(string server, string sql, params string[] values)
+        {
             DataTable l_table = new DataTable();
-            SqlCommand l_command = new SqlCommand(sql, new SqlConnection("Data Source=" + ServerName + ";Initial Catalog=Logging;Integrated Security=SSPI"));
+            SqlCommand l_command = new SqlCommand(sql, new SqlConnection("Data Source=" + server + ";Initial Catalog=Logging;Integrated Security=SSPI"));
             for (int i = 0; i < values.Length; i++) l_command.Parameters.AddWithValue("@p" + i, values[i]);
             new SqlDataAdapter(l_command).Fill(l_table);
             return l_table;

@@ -11,6 +11,13 @@ namespace Transportlag.Tests
             return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(new Uri(typeof(TestData).Assembly.CodeBase).LocalPath), "Data", name);
         }
 
+        public static string RepositoryRoot()
+        {
+            string l_folder = Path("");
+            while (!File.Exists(System.IO.Path.Combine(l_folder, "Transportlag.sln"))) l_folder = System.IO.Path.GetDirectoryName(l_folder);
+            return l_folder;
+        }
+
         public static XmlDocument Xml(string text)
         {
             XmlDocument l_doc = new XmlDocument();
