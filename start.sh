@@ -76,7 +76,12 @@ case "${1:-}" in
         start_sql
         serve arkiv 8081 "$root/001_TSElektroniskArkiv/src/dk/TSElektroniskArkiv/TSElektroniskArkiv" TSElektroniskArkiv.aspx
         ;;
+    mockup)
+        start_sql
+        serve iocontroller 8084 "$root/stubs/TSIOController" TSIOController.asmx
+        serve mockup 8082 "$root/003_TSMockup/src/TSMockup/TSMockup" TSMockup.aspx
+        ;;
     *)
-        echo "usage: $0 arkiv" >&2; exit 2
+        echo "usage: $0 arkiv|mockup" >&2; exit 2
         ;;
 esac
