@@ -1,6 +1,9 @@
 // Stand-in for the OIOSI RASP library (dk.gov.oiosi.configuration): the RASP configuration
-// file, named by the app setting RaspConfigurationFile, and the sections read from it.
+// file, named by the app setting RaspConfigurationFile (relative to the application folder), and
+// the sections read from it.
+using System;
 using System.Configuration;
+using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
 
@@ -10,7 +13,11 @@ namespace dk.gov.oiosi.configuration
     {
         public static string ConfigFilePath
         {
-            get { return ConfigurationManager.AppSettings["RaspConfigurationFile"]; }
+            get
+            {
+                string l_file = ConfigurationManager.AppSettings["RaspConfigurationFile"];
+                return l_file == null ? null : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, l_file);
+            }
         }
 
         // Reads the element named after T from the configuration file.
