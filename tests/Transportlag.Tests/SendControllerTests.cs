@@ -41,6 +41,7 @@ namespace Transportlag.Tests
                 received = new StreamReader(l_context.Request.InputStream).ReadToEnd();
                 byte[] l_reply = Encoding.UTF8.GetBytes(fails ? "Server Error" : "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\"><s:Body /></s:Envelope>");
                 l_context.Response.StatusCode = fails ? 500 : 200;
+                l_context.Response.KeepAlive = false;
                 l_context.Response.ContentType = fails ? "text/plain" : "application/soap+xml; charset=utf-8";
                 l_context.Response.OutputStream.Write(l_reply, 0, l_reply.Length);
                 l_context.Response.Close();
