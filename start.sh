@@ -57,6 +57,7 @@ start_pki() {
         grep -l "Transportlag Test" /usr/share/.mono/certs/{Trust,My}/*.cer 2>/dev/null | xargs -r rm -f
         certmgr -add -c -m Trust "$pki/ca.cer" >/dev/null
         # Mono's BTLS (Verify, validOnly finds) reads trusted roots from new-certs, named by subject hash
+        mkdir -p /usr/share/.mono/new-certs/Trust
         cp "$pki/ca.pem" "/usr/share/.mono/new-certs/Trust/$(openssl x509 -subject_hash -noout -in "$pki/ca.pem").0"
         certmgr -add -c -m My "$pki/client.cer" >/dev/null
     fi
