@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Security;
 using System.ServiceModel;
 using System.Text;
 using System.Threading.Tasks;
@@ -15,8 +16,6 @@ namespace Transportlag.Tests
     public class SendControllerTests : IClassFixture<WebApps>
     {
         private const string Endpoint = "CN=Transportlag Test Endpoint + SERIALNUMBER=CVR:12345678-FID:1001, O=Transportlag Test, C=DK";
-        private readonly talrenix.dk.Transportlag.TSSendController.TSSendController sendController =
-            new talrenix.dk.Transportlag.TSSendController.TSSendController { Url = "http://localhost:8083/TSSendController.asmx" };
         private readonly string invoice = File.ReadAllText(TestData.Path("Invoice.xml"));
         private string received;
 
@@ -50,6 +49,18 @@ namespace Transportlag.Tests
             return l_url;
         }
 
+        // A SOAP 1.2 call to TSSendController.asmx; the answer is SendDocumentToEndpointResult.
+        private static string SendDocumentToEndpoint(XmlDocument inputParameter, string theDocument)
+        {
+            string l_request = "<s:Envelope xmlns:s='http://www.w3.org/2003/05/soap-envelope'><s:Body><SendDocumentToEndpoint xmlns='http://talrenix.dk.Transportlag.TSSendController/'>" +
+                "<inputParameter>" + inputParameter.OuterXml + "</inputParameter>" + (theDocument == null ? "" : "<TheDocument>" + SecurityElement.Escape(theDocument) + "</TheDocument>") +
+                "</SendDocumentToEndpoint></s:Body></s:Envelope>";
+            Browser l_browser = new Browser();
+            l_browser.Get("http://localhost:8083/TSSendController.asmx", "application/soap+xml; charset=utf-8", Encoding.UTF8.GetBytes(l_request));
+            XmlDocument l_answer = TestData.Xml(l_browser.Raw);
+            return l_answer.GetElementsByTagName("SendDocumentToEndpointResult")[0].InnerText;
+        }
+
         private static XmlDocument Input(string toEndpoint, string certificate, string trackingId)
         {
             return TestData.Xml("<TSRoot><FromEANNumber>5798000000001</FromEANNumber><ToEANNumber>5798000000002</ToEANNumber><ToKeyType>EAN</ToKeyType>" +
@@ -61,7 +72,7 @@ namespace Transportlag.Tests
         public void SendDocumentToEndpoint_SendsTheDocumentWithIdentifierHeaders()
         {
             string l_trackingId = Guid.NewGuid().ToString();
-            Assert.Equal("", sendController.SendDocumentToEndpoint(Input(Receiver(false), Endpoint, l_trackingId), invoice));
+            Assert.Equal("", SendDocumentToEndpoint(Input(Receiver(false), Endpoint, l_trackingId), invoice));
 
             // as a WCF receiver reads it: the envelope without Mono's XML declaration
             XmlDocument l_envelope = TestData.Xml(received.Substring(received.IndexOf("?>") + 2));
@@ -76,24 +87,24 @@ namespace Transportlag.Tests
         [Fact]
         public void SendDocumentToEndpoint_ChecksItsInput()
         {
-            Assert.Equal("ERROR - TheDocument is null", sendController.SendDocumentToEndpoint(Input("http://localhost:1/", Endpoint, "t"), null));
-            Assert.Equal("ERROR - TheDocument is empty", sendController.SendDocumentToEndpoint(Input("http://localhost:1/", Endpoint, "t"), ""));
+            Assert.Equal("ERROR - TheDocument is null", SendDocumentToEndpoint(Input("http://localhost:1/", Endpoint, "t"), null));
+            Assert.Equal("ERROR - TheDocument is empty", SendDocumentToEndpoint(Input("http://localhost:1/", Endpoint, "t"), ""));
         }
 
         [Fact]
         public void SendDocumentToEndpoint_RefusesUnknownAndRevokedCertificates()
         {
-            string l_unknown = sendController.SendDocumentToEndpoint(Input("http://localhost:1/", "CN=Nobody + SERIALNUMBER=CVR:12345678-FID:9999, O=Transportlag Test, C=DK", "t"), invoice);
+            string l_unknown = SendDocumentToEndpoint(Input("http://localhost:1/", "CN=Nobody + SERIALNUMBER=CVR:12345678-FID:9999, O=Transportlag Test, C=DK", "t"), invoice);
             Assert.StartsWith("TSSendController.SendDocumentToEndpoint - TraceIt=Start/Get InputParameter/Set Endpoint Certificate Subject/LDAP Setttings/Get Endpoint Certificate LDAP/Get Endpoint Certificate OCES - Exception=No certificate in the directory for CN=Nobody", l_unknown);
 
-            string l_revoked = sendController.SendDocumentToEndpoint(Input("http://localhost:1/", Endpoint.Replace("Test Endpoint", "Revoked Endpoint").Replace("1001", "1002"), "t"), invoice);
+            string l_revoked = SendDocumentToEndpoint(Input("http://localhost:1/", Endpoint.Replace("Test Endpoint", "Revoked Endpoint").Replace("1001", "1002"), "t"), invoice);
             Assert.Contains("/Check Endpoint OCSP Status - Exception=Certifikatet er spærret", l_revoked);
         }
 
         [Fact]
         public void SendDocumentToEndpoint_ReportsAReceiverThatFails()
         {
-            string l_result = sendController.SendDocumentToEndpoint(Input(Receiver(true), Endpoint, "t"), invoice);
+            string l_result = SendDocumentToEndpoint(Input(Receiver(true), Endpoint, "t"), invoice);
             Assert.StartsWith("ExceptionType: ", l_result);
             Assert.Contains("TSSendController.PSendDocumentToEndpoint", l_result);
         }

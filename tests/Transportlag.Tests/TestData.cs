@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using System.Xml;
 
+// One test at a time: the tests share the servers they start.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Transportlag.Tests
 {
     static class TestData
