@@ -25,8 +25,7 @@ namespace dk.gov.oiosi.addressing
 
     public enum EndpointAddressTypeCode
     {
-        http,
-        email
+        http
     }
 
     public class EndpointAddress
