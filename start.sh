@@ -53,14 +53,14 @@ start_pki() {
         issue endpoint 1001 "Transportlag Test Endpoint" V ""
         issue revoked 1002 "Transportlag Revoked Endpoint" R 261201000000Z
         issue client 1003 "Transportlag Test Client" V ""
-        # a new PKI replaces the test certificates of an earlier one in Mono's machine stores
-        grep -l "Transportlag Test" /usr/share/.mono/certs/{Trust,My}/*.cer 2>/dev/null | xargs -r rm -f
-        certmgr -add -c -m Trust "$pki/ca.cer" >/dev/null
-        # Mono's BTLS (Verify, validOnly finds) reads trusted roots from new-certs, named by subject hash
-        mkdir -p /usr/share/.mono/new-certs/Trust
-        cp "$pki/ca.pem" "/usr/share/.mono/new-certs/Trust/$(openssl x509 -subject_hash -noout -in "$pki/ca.pem").0"
-        certmgr -add -c -m My "$pki/client.cer" >/dev/null
     fi
+    # this PKI's certificates replace the test certificates of any earlier one in Mono's machine stores
+    grep -l "Transportlag Test" /usr/share/.mono/certs/{Trust,My}/*.cer 2>/dev/null | xargs -r rm -f
+    certmgr -add -c -m Trust "$pki/ca.cer" >/dev/null
+    # Mono's BTLS (Verify, validOnly finds) reads trusted roots from new-certs, named by subject hash
+    mkdir -p /usr/share/.mono/new-certs/Trust
+    cp "$pki/ca.pem" "/usr/share/.mono/new-certs/Trust/$(openssl x509 -subject_hash -noout -in "$pki/ca.pem").0"
+    certmgr -add -c -m My "$pki/client.cer" >/dev/null
     # a connection that sends nothing stalls openssl's responder (-timeout ends it), so no port probe here
     if ! { [ -f "$run/ocsp.pid" ] && kill -0 "$(cat "$run/ocsp.pid")" 2>/dev/null; }; then
         nohup openssl ocsp -index "$pki/index.txt" -port 8889 -timeout 5 -rsigner "$pki/ca.pem" -rkey "$pki/ca.key" -CA "$pki/ca.pem" \
