@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Security;
 using System.ServiceModel;
 using System.Text;
@@ -27,10 +26,7 @@ namespace Transportlag.Tests
         // A receiving endpoint: answers one request with a SOAP 1.2 reply, or fails with 500.
         private string Receiver(bool fails)
         {
-            TcpListener l_free = new TcpListener(IPAddress.Loopback, 0);
-            l_free.Start();
-            string l_url = "http://localhost:" + ((IPEndPoint)l_free.LocalEndpoint).Port + "/receiver/";
-            l_free.Stop();
+            string l_url = "http://localhost:" + TestData.FreePort() + "/receiver/";
             HttpListener l_listener = new HttpListener();
             l_listener.Prefixes.Add(l_url);
             l_listener.Start();

@@ -3,8 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 
 namespace Transportlag.Tests
 {
@@ -17,11 +15,8 @@ namespace Transportlag.Tests
         public SqlStandIn()
         {
             string l_root = TestData.RepositoryRoot();
-            Environment.SetEnvironmentVariable("NTLM_USER_FILE", Path.Combine(l_root, "stubs", "SqlServer", "ntlm_user_file"));
-            TcpListener l_free = new TcpListener(IPAddress.Loopback, 0);
-            l_free.Start();
-            int l_port = ((IPEndPoint)l_free.LocalEndpoint).Port;
-            l_free.Stop();
+            TestData.UseNtlmUserFile();
+            int l_port = TestData.FreePort();
             string l_server = Directory.GetFiles(Path.Combine(l_root, "stubs", "SqlServer", "bin"), "SqlServer.dll", SearchOption.AllDirectories)[0];
             server = Process.Start(new ProcessStartInfo("dotnet", "\"" + l_server + "\" " + l_port + " \"" + dataFolder + "\" --load Logging=\"" +
                 Path.Combine(l_root, "002_TSHandler", "src", "DLL", "TSHandler", "Transportlag.sql") + "\"")

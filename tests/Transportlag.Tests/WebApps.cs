@@ -15,7 +15,7 @@ namespace Transportlag.Tests
     {
         public WebApps()
         {
-            Environment.SetEnvironmentVariable("NTLM_USER_FILE", Path.Combine(TestData.RepositoryRoot(), "stubs", "SqlServer", "ntlm_user_file"));
+            TestData.UseNtlmUserFile();
         }
 
         public void Start(string app)
