@@ -213,22 +213,15 @@ class Session(Stream stream, string dataFolder)
         try
         {
             using SqliteDataReader reader = run();
-            bool results = false;
+            long rows = -1; // rows of the last result set; -1 before the first
             do
             {
                 if (reader.FieldCount == 0) continue;
-                if (results) answer.Done(0x0011, answer.LastRowCount);
-                results = true;
+                if (rows >= 0) answer.Done(0x0011, rows);
                 answer.ColumnMetadata(reader);
-                long rows = 0;
-                while (reader.Read())
-                {
-                    answer.Row(reader);
-                    rows++;
-                }
-                answer.LastRowCount = rows;
+                for (rows = 0; reader.Read(); rows++) answer.Row(reader);
             } while (reader.NextResult());
-            answer.Done(0x0010, results ? answer.LastRowCount : Math.Max(reader.RecordsAffected, 0));
+            answer.Done(0x0010, rows >= 0 ? rows : Math.Max(reader.RecordsAffected, 0));
         }
         catch (SqliteException ex)
         {
@@ -280,7 +273,6 @@ class Session(Stream stream, string dataFolder)
     class Tokens
     {
         readonly MemoryStream data = new();
-        public long LastRowCount;
         public int Length => (int)data.Length;
         public byte[] ToArray() => data.ToArray();
         public void Append(Tokens other) => data.Write(other.ToArray());
