@@ -55,7 +55,8 @@ start_pki() {
         issue client 1003 "Transportlag Test Client" V ""
     fi
     # this PKI's certificates replace the test certificates of any earlier one in Mono's machine stores
-    grep -l "Transportlag Test" /usr/share/.mono/certs/{Trust,My}/*.cer 2>/dev/null | xargs -r rm -f
+    # (none at all, or no My store yet, on a machine where this never ran)
+    { grep -l "Transportlag Test" /usr/share/.mono/certs/{Trust,My}/*.cer 2>/dev/null || true; } | xargs -r rm -f
     certmgr -add -c -m Trust "$pki/ca.cer" >/dev/null
     # Mono's BTLS (Verify, validOnly finds) reads trusted roots from new-certs, named by subject hash
     mkdir -p /usr/share/.mono/new-certs/Trust

@@ -225,8 +225,8 @@ class Session(Stream stream, string dataFolder)
         }
         catch (SqliteException ex)
         {
-            // SQLITE_CONSTRAINT_UNIQUE / _PRIMARYKEY: SQL Server's duplicate key error.
-            answer.Error(ex.SqliteExtendedErrorCode is 2067 or 1555 ? 2601 : 50000, ex.Message);
+            // SQLITE_CONSTRAINT_UNIQUE / _PRIMARYKEY: SQL Server's duplicate key in a unique index / primary key.
+            answer.Error(ex.SqliteExtendedErrorCode switch { 2067 => 2601, 1555 => 2627, _ => 50000 }, ex.Message);
             answer.Done(0x0002, 0);
         }
         catch (SqlError ex)

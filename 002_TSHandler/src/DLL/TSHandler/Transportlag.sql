@@ -8,7 +8,7 @@ CREATE TABLE [NS TS Integration Setup] (
 );
 
 CREATE TABLE tblDocument (
-    TrackingId nvarchar(100) NOT NULL PRIMARY KEY,
+    TrackingId nvarchar(100) NOT NULL,
     ReceivedDate datetime NOT NULL,
     StateId int NOT NULL,
     OriginalFrom nvarchar(50) NULL,
@@ -18,6 +18,8 @@ CREATE TABLE tblDocument (
     ErrorMessage ntext NULL,
     XmlDocument ntext NULL
 );
+-- a unique index: a repeated TrackingId gives error 2601, which SQLHandler_InsertDocument lets pass
+CREATE UNIQUE INDEX IX_tblDocument_TrackingId ON tblDocument (TrackingId);
 
 CREATE TABLE [CRONUS$NS TS Document Type] (
     [Namespace] nvarchar(250) NOT NULL,
