@@ -33,7 +33,7 @@ namespace Transportlag.Tests
             Assert.Equal("", handler.SQLHandler_SelectDocument(server, "Logging", l_id, out l_error, out l_type, out l_document));
             Assert.Equal("", l_error);
             Assert.Equal("Invoice", l_type);
-            Assert.Equal("<Invoice xmlns=\"urn:oasis:names:specification:ubl:schema:xsd:Invoice-2\"><ID>Its 1</ID></Invoice>", l_document.OuterXml);
+            Assert.Equal("<Invoice xmlns=\"urn:oasis:names:specification:ubl:schema:xsd:Invoice-2\"><ID>It's 1</ID></Invoice>", l_document.OuterXml);
             DataRow l_row = sql.Select("SELECT OriginalFrom, OriginalTo, StateId, ReceivedDate FROM tblDocument WHERE TrackingId = @p0", l_id).Rows[0];
             Assert.Equal(new object[] { "5798000000001", "5798000000002", "1" }, new[] { l_row[0], l_row[1], l_row[2] });
             Assert.Equal(DateTime.Today, DateTime.Parse((string)l_row[3]).Date);
@@ -89,11 +89,11 @@ namespace Transportlag.Tests
         {
             string l_id = Guid.NewGuid().ToString();
             handler.SQLHandler_InsertDocument(server, "Logging", l_id, "5790000000077", "2", "Order", "", "", TestData.Xml("<Order />"));
-            sql.Run("CREATE PROCEDURE DocumentsFrom @From varchar(10) AS SELECT TrackingId FROM tblDocument WHERE OriginalFrom LIKE @From || '%'");
+            sql.Run("CREATE PROCEDURE DocumentsFrom @From varchar(13) AS SELECT TrackingId FROM tblDocument WHERE OriginalFrom = @From");
             sql.Run("CREATE PROCEDURE OrderCount AS SELECT count(*) AS Orders FROM tblDocument WHERE [Document Type] = 'Order'");
 
             DataTable l_table;
-            Assert.Equal("", handler.SQLHandler_SelectViaStoredProcedure(server, "Logging", "DocumentsFrom", new[] { "@From" }, new[] { "5790000000" }, out l_table));
+            Assert.Equal("", handler.SQLHandler_SelectViaStoredProcedure(server, "Logging", "DocumentsFrom", new[] { "@From" }, new[] { "5790000000077" }, out l_table));
             Assert.Equal(l_id, l_table.Rows.Cast<DataRow>().Single()["TrackingId"]);
             Assert.Equal("", handler.SQLHandler_SelectViaStoredProcedure(server, "Logging", "OrderCount", out l_table));
             Assert.True(int.Parse((string)l_table.Rows[0]["Orders"]) >= 1);

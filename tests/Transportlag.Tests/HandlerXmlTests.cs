@@ -58,7 +58,7 @@ namespace Transportlag.Tests
         public void GetHeaderInfo_ReadsIdentifiersFromTheSoapHeader()
         {
             XmlDocument l_envelope = TestData.Xml(
-                "<s:Envelope xmlns:s='http://www.w3.org/2003/05/soap-envelope' xmlns:h='http://rep.oio.dk/oiosi.ehandel.gov.dk/xml/schemas/2007/09/01/'>" +
+                "<?xml version='1.0' encoding='utf-8'?><s:Envelope xmlns:s='http://www.w3.org/2003/05/soap-envelope' xmlns:h='http://rep.oio.dk/oiosi.ehandel.gov.dk/xml/schemas/2007/09/01/'>" +
                 "<s:Header><h:SenderPartyIdentifier>5798000000001</h:SenderPartyIdentifier><h:ReceiverPartyIdentifier>5798000000002</h:ReceiverPartyIdentifier>" +
                 "<h:MessageIdentifier>track-1</h:MessageIdentifier></s:Header><s:Body /></s:Envelope>");
 

@@ -92,7 +92,7 @@ namespace talrenix.dk.Transportlag.TSHandler
             MessageIdentifier = "";
             try
             {
-                XmlNode l_headernode = theDocument.FirstChild.FirstChild;
+                XmlNode l_headernode = theDocument.DocumentElement.FirstChild;
                 foreach (XmlNode l_childnode in l_headernode)
                 {
                     if (l_childnode.Name.Contains("SenderPartyIdentifier"))
@@ -207,16 +207,18 @@ namespace talrenix.dk.Transportlag.TSHandler
                 eventCount = 0;
                 eventMessage = "";
 
-                // xml er loaded xml document
-                XmlValidatingReader r = new XmlValidatingReader(theDocument.InnerXml, XmlNodeType.Document, null);
-                r.ValidationType = ValidationType.Schema;
+                // xml er loaded xml document; external DTDs and entities are not fetched
+                XmlReaderSettings l_settings = new XmlReaderSettings();
+                l_settings.ValidationType = ValidationType.Schema;
+                l_settings.DtdProcessing = DtdProcessing.Parse;
+                l_settings.XmlResolver = null;
 
                 // Add schemaer
-                r.Schemas.Add(null, theSchema);
-                // Mono: a null XmlResolver on this reader drops the schemas added above, so it keeps the default one.
+                l_settings.Schemas.Add(null, theSchema);
 
                 // tilføj event listener til validering resultat
-                r.ValidationEventHandler += new ValidationEventHandler(this.SchemaValidationEventHandler);
+                l_settings.ValidationEventHandler += new ValidationEventHandler(this.SchemaValidationEventHandler);
+                XmlReader r = XmlReader.Create(new StringReader(theDocument.InnerXml), l_settings);
 
                 // læs hele XML dokumentet
                 while (r.Read()) { }
@@ -530,7 +532,7 @@ namespace talrenix.dk.Transportlag.TSHandler
             string l_sqlStatement = "";
             string l_error = "";
 
-            l_sqlOutput = theDocument.OuterXml.Replace("'", "");
+            l_sqlOutput = theDocument.OuterXml;
 
             l_sqlStatement = "Insert Into tblDocument " +
             "(TrackingId, ReceivedDate, StateId, OriginalFrom, OriginalTo, [Document Type], RefTrackingId, ErrorMessage, XmlDocument)" +
@@ -933,7 +935,7 @@ namespace talrenix.dk.Transportlag.TSHandler
                 {
                     l_ProgressBar = l_ProgressBar + "/Get UrlAndCertificate";
                     //get URL and cert
-                    string l_certSub = l_LookupResponse[0].CertificateSubjectSerialNumber.SubjectString;
+                    string l_certSub = ReplaceXmlEntityReferences(l_LookupResponse[0].CertificateSubjectSerialNumber.SubjectString);
                     string l_conEndPoint = l_LookupResponse[0].EndpointAddress.GetKeyAsString();
 
 
@@ -1168,8 +1170,14 @@ namespace talrenix.dk.Transportlag.TSHandler
             SqlDataAdapter sqlAdapter = new
             SqlDataAdapter(sqlCommand);
 
-            sqlAdapter.Fill(l_DataTable);
-            l_SqlConnection.Close();
+            try
+            {
+                sqlAdapter.Fill(l_DataTable);
+            }
+            finally
+            {
+                l_SqlConnection.Close();
+            }
             sqlAdapter = null;
             sqlCommand = null;
             l_SqlConnection = null;
@@ -1186,13 +1194,19 @@ namespace talrenix.dk.Transportlag.TSHandler
             int i;
             for (i = 0; i < sqlParmNames.Length; i++)
             {
-                sqlCommand.Parameters.Add(sqlParmNames[i], SqlDbType.VarChar, 10);
+                sqlCommand.Parameters.Add(sqlParmNames[i], SqlDbType.VarChar);
                 sqlCommand.Parameters[sqlParmNames[i]].Value = sqlParmValues[i];
             }
             SqlDataAdapter sqlAdapter = new SqlDataAdapter(sqlCommand);
             sqlAdapter.ReturnProviderSpecificTypes = g_returnProviderSpecifikTypes;
-            sqlAdapter.Fill(l_DataTable);
-            l_SqlConnection.Close();
+            try
+            {
+                sqlAdapter.Fill(l_DataTable);
+            }
+            finally
+            {
+                l_SqlConnection.Close();
+            }
             sqlAdapter = null;
             sqlCommand = null;
             l_SqlConnection = null;
@@ -1206,8 +1220,14 @@ namespace talrenix.dk.Transportlag.TSHandler
             l_SqlConnection.Open();
             SqlCommand sqlCommand = new SqlCommand(sqlStatement, l_SqlConnection);
             sqlCommand.Parameters.AddRange(sqlParameters);
-            sqlCommand.ExecuteNonQuery();
-            l_SqlConnection.Close();
+            try
+            {
+                sqlCommand.ExecuteNonQuery();
+            }
+            finally
+            {
+                l_SqlConnection.Close();
+            }
             sqlCommand = null;
             l_SqlConnection = null;
         }
