@@ -36,8 +36,12 @@ namespace Transportlag.Tests
         [Fact]
         public void Archive_ShowsTheInvoiceWithItsResponsesAndAttachments()
         {
+            handler.SQLHandler_InsertDocument("localhost", "Logging", invoiceId + "-AR2", Ean, "5798000000002", "ApplicationResponse", invoiceId, "",
+                TestData.Xml("<ApplicationResponse xmlns:cbc='urn:cbc'><cbc:ResponseCode>Afvist &lt;i&gt;pris&lt;/i&gt;</cbc:ResponseCode></ApplicationResponse>"));
             string l_page = browser.Get(Archive + "TSElektroniskArkiv.aspx?ID=" + invoiceId + "&EAN=" + Ean);
 
+            // a response code is shown as text, markup and all
+            Assert.Contains(">Afvist &lt;i&gt;pris&lt;/i&gt;</a>", browser.Raw);
             Assert.Contains(">Dokumenttype: Invoice<", l_page);
             Assert.Contains("Error Message: <br>Valideret med advarsler", l_page);
             Assert.Contains("<h2>Faktura INV-1001</h2>", l_page);

@@ -112,7 +112,7 @@ namespace talrenix.dk.Transportlag.TSElektroniskArkiv
                     TraceIt = "Get DocTypes";
                     GetDocTypes();
 
-                    if (rString != "")
+                    if (rString != "" && !rString.StartsWith("Error. "))
                     {
                         errorShown = false;
                         rString = "Dokumenttypen <b>" + doc_Root + "</b> er ikke registreret. Tryk på <u><b>Original XML...</b></u> for at se dokumentet.";
@@ -374,7 +374,7 @@ namespace talrenix.dk.Transportlag.TSElektroniskArkiv
                        
 
                         TreeNode rTreeNodeResponseSub = new TreeNode();
-                        rTreeNodeResponseSub.Text = rTextResponseType;
+                        rTreeNodeResponseSub.Text = Server.HtmlEncode(rTextResponseType);
                         rTreeNodeResponseSub.NavigateUrl = "TSElektroniskArkiv.aspx?ID=" + rTextTrackingId + "&EAN=" + req_EAN;
 
                         rTreeNodeResponse.Text = "Vis Retursvar...";
