@@ -51,8 +51,13 @@ namespace Transportlag.Tests
             string l_page = browser.Submit(Bench, new Dictionary<string, string> { { "butCopy", "Kopier" } }, "upload.xml", "<Order xmlns='urn:test'><ID>U-1</ID></Order>");
             Assert.Equal("<Order xmlns=\"urn:test\"><ID>U-1</ID></Order>", Box(l_page, "txtXmlDocument"));
 
+            l_page = browser.Submit(Bench, new Dictionary<string, string> { { "butCopy", "Kopier" }, { "txtDocument", "TSMockup.xml" }, { "txtXmlDocument", "" } });
+            Assert.Contains("<eannumber number=\"5798000000003\" />", Box(l_page, "txtXmlDocument"));
+
+            // a server path outside the bench's folder is not read
             l_page = browser.Submit(Bench, new Dictionary<string, string> { { "butCopy", "Kopier" }, { "txtDocument", TestData.Path("Invoice.xml") }, { "txtXmlDocument", "" } });
-            Assert.Contains("<cbc:ID>INV-1001</cbc:ID>", Box(l_page, "txtXmlDocument"));
+            Assert.Contains("Stien ligger uden for TSMockup mappen", Box(l_page, "txtMessage"));
+            Assert.DoesNotContain("INV-1001", Box(l_page, "txtXmlDocument"));
         }
 
         [Fact]
@@ -69,6 +74,11 @@ namespace Transportlag.Tests
             Assert.Equal("", new Handler().SQLHandler_SelectDocument("localhost", "Logging", l_trackingId, out l_error, out l_type, out l_document));
             Assert.Equal("Invoice", l_type);
             Assert.Contains("<h2>Faktura INV-1001</h2>", new Browser().Get("http://localhost:8081/TSElektroniskArkiv.aspx?ID=" + l_trackingId + "&EAN=5798000000001"));
+
+            // the uploaded file itself is sent
+            l_result = Box(browser.Submit(Bench, new Dictionary<string, string> { { "butSendFile", "Send fil" } }, "upload.xml", invoice), "txtResult");
+            Assert.Contains("File upload.xml sendt.", l_result);
+            Assert.Contains("<Status>OK</Status>", l_result);
         }
 
         [Fact]
@@ -83,6 +93,13 @@ namespace Transportlag.Tests
             Assert.True(File.Exists(l_sent), l_result);
             Assert.Contains("<cbc:ID>INV-1001</cbc:ID>", File.ReadAllText(l_sent));
             File.Delete(l_sent);
+
+            // a type with a path separator stays one file name in SendDocuments
+            browser.Get("http://localhost:8082/TSMockupSend.asmx", "application/soap+xml; charset=utf-8", System.Text.Encoding.UTF8.GetBytes("<s:Envelope xmlns:s='http://www.w3.org/2003/05/soap-envelope'><s:Body>" +
+                "<SendDocumentToEndpoint xmlns='http://talrenix.dk.Transportlag.TSSendController/'><inputParameter><TSRoot><FromEANNumber>1</FromEANNumber><ToEANNumber>2</ToEANNumber>" +
+                "<Type>OIOUBL/Invoice</Type><TrackingId>" + l_trackingId + "</TrackingId></TSRoot></inputParameter><TheDocument>&lt;Invoice /&gt;</TheDocument></SendDocumentToEndpoint></s:Body></s:Envelope>"));
+            Assert.Contains("<SendDocumentToEndpointResult />", browser.Raw);
+            File.Delete(Path.Combine(Path.GetDirectoryName(l_sent), "Invoice_OIOUBL_Invoice_From_1_To_2_" + l_trackingId + ".xml"));
         }
 
         [Fact]

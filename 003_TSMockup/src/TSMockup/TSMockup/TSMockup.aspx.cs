@@ -168,12 +168,12 @@ namespace TSMockup
 				else
 					if (txtDocument.Text != "")
 					{
-						xDoc.Load(txtDocument.Text);
+						xDoc.Load(BenchPath(txtDocument.Text));
 					}
 
 				Session["xDoc"] = xDoc;
 
-				if (xDoc != null)
+				if (xDoc.DocumentElement != null)
 				{
 					txtXmlDocument.Text = xDoc.OuterXml;
 					Session["txtXmlDocument"] = txtXmlDocument.Text;
@@ -306,9 +306,13 @@ namespace TSMockup
 						xDoc = new ns.XmlDocument();
 						xDoc.XmlResolver = null;
 
-						if (fromFile)
+						if (fromFile && fulDocument.HasFile)
 						{
-							xDoc.Load(txtDocument.Text);
+							xDoc.Load(fulDocument.PostedFile.InputStream);
+						}
+						else if (fromFile)
+						{
+							xDoc.Load(BenchPath(txtDocument.Text));
 						}
 						else
 						{
@@ -336,8 +340,8 @@ namespace TSMockup
 						CertificateSubject = handler.ReplaceXmlEntityReferences(ddlCert.Items[intCert].Attributes["subject"]);
 
 						iDocText = "<TSRoot>" +
-							"   <FromEANNumber>" + txtEANFrom.Text + "</FromEANNumber>" +
-							"   <ToEANNumber>" + txtEANTo.Text + "</ToEANNumber>" +
+							"   <FromEANNumber>" + handler.ReplaceXmlEntityReferences(txtEANFrom.Text) + "</FromEANNumber>" +
+							"   <ToEANNumber>" + handler.ReplaceXmlEntityReferences(txtEANTo.Text) + "</ToEANNumber>" +
 							"   <SqlServerName>" + SqlServerName + "</SqlServerName>" +
 							"   <DatabaseName>" + DatabaseName + "</DatabaseName>" +
 							"  <TrackingId>" + TrackingId + "</TrackingId>" +
@@ -356,8 +360,8 @@ namespace TSMockup
 							"   <DocumentId>88</DocumentId>" +
 							"   <TableId>77</TableId>" +
 							"   <InsertExchange>true</InsertExchange>" +
-							"   <FromEANNumber>" + txtEANFrom.Text + "</FromEANNumber>" +
-							"   <ToEANNumber>" + txtEANTo.Text + "</ToEANNumber>" +
+							"   <FromEANNumber>" + handler.ReplaceXmlEntityReferences(txtEANFrom.Text) + "</FromEANNumber>" +
+							"   <ToEANNumber>" + handler.ReplaceXmlEntityReferences(txtEANTo.Text) + "</ToEANNumber>" +
 							"   <SqlServerName>" + SqlServerName + "</SqlServerName>" +
 							"   <DatabaseName>" + DatabaseName + "</DatabaseName>" +
 							"   <ToEndpoint>" + ToEndpoint + "</ToEndpoint>" +
@@ -388,7 +392,7 @@ namespace TSMockup
 
 					// Result
 					TraceIt += "/Result";
-					txtResult.Text = "TSMockup time: " + timediff.Seconds + " sek." + Environment.NewLine + "File " + this.fulDocument.PostedFile.FileName +
+					txtResult.Text = "TSMockup time: " + (int)timediff.TotalSeconds + " sek." + Environment.NewLine + "File " + this.fulDocument.PostedFile.FileName +
 					  " sendt." + Environment.NewLine + "TrackingId: " + trackingId + Environment.NewLine + Environment.NewLine + xOut.OuterXml;
 				}
 				else
@@ -405,6 +409,18 @@ namespace TSMockup
 				panMessage.Visible = true;
 			}
 			return;
+		}
+
+		// A server path is read inside the bench's folder only.
+		private string BenchPath(string path)
+		{
+			string folder = System.IO.Path.GetFullPath(Request.PhysicalApplicationPath);
+			string fullPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(folder, path.Replace('\\', System.IO.Path.DirectorySeparatorChar)));
+			if (!fullPath.StartsWith(folder))
+			{
+				throw new Exception("Stien ligger uden for TSMockup mappen: " + path);
+			}
+			return fullPath;
 		}
 
 		protected void txtXmlDocument_TextChanged(object sender, EventArgs e)

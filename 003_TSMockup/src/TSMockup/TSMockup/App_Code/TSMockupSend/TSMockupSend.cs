@@ -48,8 +48,8 @@ namespace talrenix.dk.Transportlag.TSSendController
 				sd_StackTrace += "/Create File";
 				sd_FileName = Server.MapPath("SendDocuments") + @"\\";
 
-				// Write File
-				sd_FileName = sd_FileName + rootNamespace + "_" + doctype + "_From_" + staEANNumber + "_To_" + endEANNumber + "_" + trackingId + ".xml"; ;
+				// Write File, its name kept inside the folder
+				sd_FileName = sd_FileName + (rootNamespace + "_" + doctype + "_From_" + staEANNumber + "_To_" + endEANNumber + "_" + trackingId).Replace('/', '_').Replace('\\', '_') + ".xml"; ;
 				sd_StackTrace += "/Write File";
 				writeError = th.FILEHandler_Write(TheDocument, sd_FileName);
 				if (writeError != "")
