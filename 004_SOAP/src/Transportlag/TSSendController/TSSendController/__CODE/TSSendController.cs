@@ -167,6 +167,7 @@ namespace talrenix.dk.Transportlag.TSSendController
                 Credentials storedClientCertificatesCredentials = new Credentials(ocesX509Certificate_Client, ocesX509Certificate_Endpoint);
 
                 TraceIt += "/Load XmlDocument";
+                xmlDocumentRequestIn.XmlResolver = null;
                 xmlDocumentRequestIn.LoadXml(TheDocument);
 
                 TraceIt += "/New OiosiMessage";
