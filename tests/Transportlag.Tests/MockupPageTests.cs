@@ -98,8 +98,9 @@ namespace Transportlag.Tests
             browser.Get("http://localhost:8082/TSMockupSend.asmx", "application/soap+xml; charset=utf-8", System.Text.Encoding.UTF8.GetBytes("<s:Envelope xmlns:s='http://www.w3.org/2003/05/soap-envelope'><s:Body>" +
                 "<SendDocumentToEndpoint xmlns='http://talrenix.dk.Transportlag.TSSendController/'><inputParameter><TSRoot><FromEANNumber>1</FromEANNumber><ToEANNumber>2</ToEANNumber>" +
                 "<Type>OIOUBL/Invoice</Type><TrackingId>" + l_trackingId + "</TrackingId></TSRoot></inputParameter><TheDocument>&lt;Invoice /&gt;</TheDocument></SendDocumentToEndpoint></s:Body></s:Envelope>"));
-            Assert.Contains("<SendDocumentToEndpointResult />", browser.Raw);
-            File.Delete(Path.Combine(Path.GetDirectoryName(l_sent), "Invoice_OIOUBL_Invoice_From_1_To_2_" + l_trackingId + ".xml"));
+            l_sent = Path.Combine(Path.GetDirectoryName(l_sent), "Invoice_OIOUBL_Invoice_From_1_To_2_" + l_trackingId + ".xml");
+            Assert.True(File.Exists(l_sent), browser.Raw);
+            File.Delete(l_sent);
         }
 
         [Fact]
