@@ -1271,7 +1271,7 @@ namespace talrenix.dk.Transportlag.TSHandler
             l_message = l_message.Replace("<", "&lt;");
             l_message = l_message.Replace(">", "&gt;");
             l_message = l_message.Replace("'", "&apos;");
-            l_message = l_message.Replace(((char)d).ToString(), "&quot;");
+            l_message = l_message.Replace(d.ToString(), "&quot;");
             return l_message;
         }
 

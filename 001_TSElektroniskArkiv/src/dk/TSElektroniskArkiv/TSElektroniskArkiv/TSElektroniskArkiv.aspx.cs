@@ -485,7 +485,7 @@ namespace talrenix.dk.Transportlag.TSElektroniskArkiv
                     DataRow rDr = dt_DocumentType.Rows[0];
 
                     TraceIt = "Get StyleSheet";
-                    stylesheetFile = rDr["StylesheetFile"].ToString(); ;
+                    stylesheetFile = rDr["StylesheetFile"].ToString();
                     if (stylesheetFile != "")
                     {
                         TraceIt = "Get XsltFile";
@@ -694,12 +694,12 @@ namespace talrenix.dk.Transportlag.TSElektroniskArkiv
                             }
                             else
                             {
-                                treeNodeTiff.NavigateUrl = "./ShowImage.aspx?Id=" + requestID + "&Type=" + requestMimeCode; ;
+                                treeNodeTiff.NavigateUrl = "./ShowImage.aspx?Id=" + requestID + "&Type=" + requestMimeCode;
                             }
                         }
                         else
                         {
-                            treeNodeTiff.NavigateUrl = "./ShowImage.aspx?Id=" + requestID + "&Type=" + requestMimeCode; ;
+                            treeNodeTiff.NavigateUrl = "./ShowImage.aspx?Id=" + requestID + "&Type=" + requestMimeCode;
                         }
 
                         treeNodeTiff.Target = "_blank";

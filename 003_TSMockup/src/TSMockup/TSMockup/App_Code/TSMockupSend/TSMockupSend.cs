@@ -49,7 +49,7 @@ namespace talrenix.dk.Transportlag.TSSendController
 				sd_FileName = Server.MapPath("SendDocuments") + @"\\";
 
 				// Write File, its name kept inside the folder
-				sd_FileName = sd_FileName + (rootNamespace + "_" + doctype + "_From_" + staEANNumber + "_To_" + endEANNumber + "_" + trackingId).Replace('/', '_').Replace('\\', '_') + ".xml"; ;
+				sd_FileName = sd_FileName + (rootNamespace + "_" + doctype + "_From_" + staEANNumber + "_To_" + endEANNumber + "_" + trackingId).Replace('/', '_').Replace('\\', '_') + ".xml";
 				sd_StackTrace += "/Write File";
 				writeError = th.FILEHandler_Write(TheDocument, sd_FileName);
 				if (writeError != "")
