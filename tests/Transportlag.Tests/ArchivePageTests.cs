@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Transportlag.Tests
 {
-    // A1-A4: the archive pages served by ./start.sh arkiv, documents logged in its database.
+    // The archive pages served by ./start.sh arkiv, documents logged in its database.
     public class ArchivePageTests : IClassFixture<WebApps>
     {
         private const string Archive = "http://localhost:8081/";
@@ -50,7 +50,7 @@ namespace Transportlag.Tests
             string[] l_attachments = Regex.Matches(l_page, "href=\"([^\"]*)\"[^>]*>cac:AdditionalDocumentReference/cac:Attachment<").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
             Assert.Equal(new[] { "./ShowImage.aspx?Id=" + invoiceId + "_1&Type=application/pdf", "TSElektroniskArkiv.aspx?ID=" + invoiceId + "_2&EAN=" + Ean }, l_attachments);
 
-            // A3: the binary attachment with its MIME type, and the original XML.
+            // The binary attachment with its MIME type, and the original XML.
             byte[] l_pdf = browser.GetBytes(Archive + l_attachments[0]);
             Assert.Equal("application/pdf", browser.ContentType);
             Assert.StartsWith("%PDF-1.4", System.Text.Encoding.ASCII.GetString(l_pdf));
@@ -58,7 +58,7 @@ namespace Transportlag.Tests
             Assert.Equal("text/xml", browser.ContentType);
             Assert.Contains("<cbc:ID>INV-1001</cbc:ID>", l_xml);
 
-            // A4: the embedded invoice as an archive page of its own.
+            // The embedded invoice as an archive page of its own.
             string l_embedded = browser.Get(Archive + l_attachments[1]);
             Assert.Contains("<h2>Faktura EMB-7</h2>", l_embedded);
             Assert.Contains(">(Ingen bilag)<", l_embedded);

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Transportlag.Tests
 {
-    // H5, H6, H13
+    // The config, file and error handlers.
     public class HandlerConfigFileErrorTests
     {
         private readonly Handler handler = new Handler();

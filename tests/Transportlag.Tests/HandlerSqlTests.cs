@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Transportlag.Tests
 {
-    // H7, H8, H9, H10 against the SQL Server stand-in.
+    // The SQL handlers against the SQL Server stand-in.
     public class HandlerSqlTests : IClassFixture<SqlStandIn>
     {
         private readonly Handler handler = new Handler();

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Transportlag.Tests
 {
-    // H12: the registry files stand in for the UDDI servers.
+    // The UDDI handler: the registry files stand in for the UDDI servers.
     public class HandlerUddiTests
     {
         private const string InvoiceTypeId = "uddi:bc99bb01-80f9-4f52-89dc-edf7732c56f9";

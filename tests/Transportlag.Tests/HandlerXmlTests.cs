@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Transportlag.Tests
 {
-    // H1, H2, H3, H4, H11
+    // The XML and string handlers.
     public class HandlerXmlTests
     {
         private readonly Handler handler = new Handler();

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Transportlag.Tests
 {
-    // M1-M7: the bench served by ./start.sh mockup, with the IO controller stand-in and TSMockupSend.
+    // The bench served by ./start.sh mockup, with the IO controller stand-in and TSMockupSend.
     public class MockupPageTests : IClassFixture<WebApps>
     {
         private const string Bench = "http://localhost:8082/TSMockup.aspx";

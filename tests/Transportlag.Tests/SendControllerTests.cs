@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Transportlag.Tests
 {
-    // S1: TSSendController.asmx served by ./start.sh sendcontroller (LDAP, OCSP and test certificates), S2.
+    // TSSendController.asmx served by ./start.sh sendcontroller (LDAP, OCSP and test certificates), and ClientProxyContractClient.
     public class SendControllerTests : IClassFixture<WebApps>
     {
         private const string Endpoint = "CN=Transportlag Test Endpoint + SERIALNUMBER=CVR:12345678-FID:1001, O=Transportlag Test, C=DK";
