@@ -22,8 +22,8 @@ wait_for() {
 start_sql() {
     listening 1433 && return 0
     local load=()
-    [ -f "$run/sql/Logging.sqlite" ] || load=(--load "Logging=$root/002_TSHandler/src/DLL/TSHandler/Transportlag.sql"
-        --load "Logging=$root/001_TSElektroniskArkiv/src/dk/TSElektroniskArkiv/TSElektroniskArkiv/Setup.sql")
+    [ -f "$run/sql/Logging.sqlite" ] || load=(--load "Logging=$root/src/DLL/TSHandler/Transportlag.sql"
+        --load "Logging=$root/src/dk/TSElektroniskArkiv/TSElektroniskArkiv/Setup.sql")
     nohup dotnet "$root/stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll" 1433 "$run/sql" "${load[@]}" >"$run/sql.log" 2>&1 &
     echo $! >"$run/sql.pid"
     wait_for 1433
@@ -146,17 +146,17 @@ CONF
 case "${1:-}" in
     arkiv)
         start_sql
-        serve arkiv 8081 "$root/001_TSElektroniskArkiv/src/dk/TSElektroniskArkiv/TSElektroniskArkiv" TSElektroniskArkiv.aspx
+        serve arkiv 8081 "$root/src/dk/TSElektroniskArkiv/TSElektroniskArkiv" TSElektroniskArkiv.aspx
         ;;
     mockup)
         start_sql
         serve iocontroller 8084 "$root/stubs/TSIOController" TSIOController.asmx
-        serve mockup 8082 "$root/003_TSMockup/src/TSMockup/TSMockup" TSMockup.aspx
+        serve mockup 8082 "$root/src/TSMockup/TSMockup" TSMockup.aspx
         ;;
     sendcontroller)
         start_pki
         start_ldap
-        serve sendcontroller 8083 "$root/004_SOAP/src/Transportlag/TSSendController/TSSendController" TSSendController.asmx
+        serve sendcontroller 8083 "$root/src/Transportlag/TSSendController/TSSendController" TSSendController.asmx
         ;;
     *)
         echo "usage: $0 arkiv|mockup|sendcontroller" >&2; exit 2

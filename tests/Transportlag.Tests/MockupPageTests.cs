@@ -89,7 +89,7 @@ namespace Transportlag.Tests
             string l_result = Box(browser.Submit(Bench, new Dictionary<string, string> { { "butSendTxtbox", "Send tekst" }, { "txtXmlDocument", invoice }, { "RadioButtonList1", "Send test (SendDocument)" }, { "txtEANTo", "5798000000003" } }), "txtResult");
 
             string l_trackingId = Regex.Match(l_result, "<TSRoot xmlns=\"\"><Status>OK</Status><TrackingId>(.+)</TrackingId></TSRoot>$").Groups[1].Value;
-            string l_sent = Path.Combine(TestData.RepositoryRoot(), "003_TSMockup", "src", "TSMockup", "TSMockup", "SendDocuments", "Invoice_Invoice_From_5798000000001_To_5798000000003_" + l_trackingId + ".xml");
+            string l_sent = Path.Combine(TestData.RepositoryRoot(), "src", "TSMockup", "TSMockup", "SendDocuments", "Invoice_Invoice_From_5798000000001_To_5798000000003_" + l_trackingId + ".xml");
             Assert.True(File.Exists(l_sent), l_result);
             Assert.Contains("<cbc:ID>INV-1001</cbc:ID>", File.ReadAllText(l_sent));
             File.Delete(l_sent);

@@ -19,7 +19,7 @@ namespace Transportlag.Tests
             int l_port = TestData.FreePort();
             string l_server = Directory.GetFiles(Path.Combine(l_root, "stubs", "SqlServer", "bin"), "SqlServer.dll", SearchOption.AllDirectories)[0];
             server = Process.Start(new ProcessStartInfo("dotnet", "\"" + l_server + "\" " + l_port + " \"" + dataFolder + "\" --load Logging=\"" +
-                Path.Combine(l_root, "002_TSHandler", "src", "DLL", "TSHandler", "Transportlag.sql") + "\"")
+                Path.Combine(l_root, "src", "DLL", "TSHandler", "Transportlag.sql") + "\"")
             { UseShellExecute = false, RedirectStandardOutput = true });
             while (!server.StandardOutput.ReadLine().Contains("listening")) { }
             ServerName = "127.0.0.1," + l_port;
